@@ -563,7 +563,7 @@ public class OurGalaxy : MonoBehaviour {
 	}
 
 	private void CheckForAnnouncement() {
-		Uri uri = new Uri("https://www.stargazer-apps.example/OurGalaxyAnnouncement.txt");
+		Uri uri = new Uri("https://" + Utility.ServerHost + "/OurGalaxyAnnouncement.txt");
 		WebClient wc = new WebClient();
 		wc.DownloadStringCompleted += CheckForAnnouncementCallback;
 		wc.DownloadStringAsync(uri);
@@ -2064,6 +2064,7 @@ public class OurGalaxy : MonoBehaviour {
         SetDefaultLabelScale();
 		instance = this;
         Database.ReadData();
+        (Database.sunDSO.GVLabelTransform, Database.sunDSO.GVLabelTextComp) = CreateLabel(sunObj.transform.position, "Sun", 20, FontStyles.Normal);
         LoadCanvas();
 		SetColorsForTheme();
 
@@ -2450,7 +2451,7 @@ public class OurGalaxy : MonoBehaviour {
 		form.AddField("name", n);
         form.AddField("data", settingsMgr.WritetoString());
 
-        var www = UnityWebRequest.Post("https://www.stargazer-apps.example/OurGalaxySettings/SettingsUpload.php", form);
+        var www = UnityWebRequest.Post("https://" + Utility.ServerHost + "/OurGalaxySettings/SettingsUpload.php", form);
         yield return www.SendWebRequest();
         if (www.result == UnityWebRequest.Result.ConnectionError)
             Debug.Log(www.error);

@@ -31,6 +31,12 @@ public static class Utility
         get { return PlayerPrefs.GetInt("QuickStartShown", 0) > 0; }
         set { PlayerPrefs.SetInt("QuickStartShown", value ? 1 : 0); }
     }
+    // The host of the web server that serves announcements and takes settings uploads
+    public static String ServerHost
+    {
+        get { return PlayerPrefs.GetString("ServerHost", "www.stargazer-apps.example"); }
+        set { PlayerPrefs.SetString("ServerHost", value); }
+    }
     
     // http://en.wikipedia.org/wiki/Angular_size
     // NOTE: Unity FoV is measured vertically
