@@ -12,8 +12,8 @@ public class SearchPanelScript : PanelScript
     {
         { "cederblad", "ced" },
         { "sharpless", "sh" },
-        { "berk ", "berkeley" },
-        { "biur ", "biurakan" },
+        { "berk ", "berkeley " },
+        { "biur ", "biurakan " },
         { "tr ", "trumpler " },
         { "cz ", "czernik " },
         { "col ", "collinder " },   // col clashes with caldwell, which you can still get by using c
