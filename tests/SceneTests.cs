@@ -1,0 +1,104 @@
+using System.Linq;
+using Xunit;
+
+/// <summary>Jobs 6, 7, 10 and 11: picking, navigating, night vision and the sky view.</summary>
+public class SceneTests
+{
+    private const string Start = "wait 2.5\nkey Escape\nscreen";
+
+    [Fact]
+    public void AClickSelectsALongPressTogglesTheLabelAndAClickOutsideClosesAPanel()
+    {
+        using var player = new Player();
+        player.Start("--server", "127.0.0.1:1");
+        player.Send(Start);
+        player.WaitFor("== world");
+        string first = Player.Screens(player.Output).Single();
+        string m13 = Player.LabelPoint(first, "M 13");
+        string sun = Player.LabelPoint(first, "Sun");
+        player.Send(string.Join("\n", "mouse 960 545", "wait 0.6", "screen",
+            "mouse " + m13, "wait 0.6", "screen",
+            "mouse " + m13 + " 1", "wait 0.3", "screen",
+            "mouse " + sun, "wait 0.6", "screen",
+            "click Search Tool", "frames 2", "mouse 1500 800", "wait 0.6", "screen"));
+        var screens = Player.Screens(player.Stop());
+        Assert.DoesNotContain("label \"M 13\" #00FF00", screens[1]);
+        Assert.Contains("label \"M 13\" #00FF00", screens[2]);
+        Assert.Contains("Quick Info Label \"M 13: Globular Cluster in Hercules", screens[2]);
+        Assert.DoesNotContain("label \"M 13\"", screens[3]);
+        Assert.Contains("label \"Sun\" #00FF00", screens[4]);
+        Assert.Contains("Quick Info Label \"Sun: ", screens[4]);
+        Assert.DoesNotContain("Search Panel", screens[5]);
+    }
+
+    [Fact]
+    public void DragScrollZoomPanResetAndCenterMoveTheCameraAndTheLabelsFollow()
+    {
+        using var player = new Player();
+        var screens = Player.Screens(player.Run(string.Join("\n", Start,
+            "drag 900 500 1100 500", "wait 1", "screen",
+            "scroll 1", "screen",
+            "hold Zoom In 1", "screen",
+            "key LeftControl+DownArrow 1", "screen",
+            "key RightArrow", "wait 0.5", "key RightArrow", "screen", "wait 0.3", "screen",
+            "key LeftControl+LeftAlt+R", "wait 1.3", "screen",
+            "key LeftControl+LeftAlt+S", "wait 1", "screen")));
+        string Camera(int i) => screens[i].Split('\n').First(l => l.StartsWith("camera"));
+        float Dist(int i) => Player.Number(screens[i], "Dist = ");
+        Assert.NotEqual(Camera(0), Camera(1));
+        Assert.Equal(Dist(1) * 0.95f, Dist(2), 0);
+        Assert.True(Dist(3) < Dist(2) / 1.5f);
+        Assert.True(Dist(4) > Dist(3) * 1.5f);
+        Assert.NotEqual(Camera(4), Camera(5));
+        Assert.Equal(Camera(5), Camera(6));
+        Assert.StartsWith("camera at (0, 0, -160000)", Camera(7));
+        Assert.Contains("target at (-26500, 0, -55.8)", screens[8]);
+        Assert.Equal(Dist(2) / Dist(1), Player.Number(screens[2], "FOV = ") / Player.Number(screens[1], "FOV = "), 3);
+    }
+
+    [Fact]
+    public void APinchZoomsOnATouchPlatform()
+    {
+        using var player = new Player();
+        var screens = Player.Screens(player.Run(Start + "\npinch 860 540 1060 540 3\nwait 0.5\nscreen", "--platform", "Android"));
+        Assert.True(Player.Number(screens[1], "Dist = ") < Player.Number(screens[0], "Dist = ") * 0.7f);
+    }
+
+    [Fact]
+    public void NightVisionTurnsTheScreenAndLabelsRedAndBack()
+    {
+        using var player = new Player();
+        var screens = Player.Screens(player.Run(string.Join("\n", Start,
+            "click Menu Tool", "click Labels", "click Label Spiral Arms", "key Escape",
+            "click Night Vision Tool", "frames 2", "screen",
+            "key LeftShift+LeftControl+N", "frames 2", "screen")));
+        Assert.Contains("Text \"Search\" #B20000", screens[1]);
+        Assert.Contains("label \"M 13\" #E60000", screens[1]);
+        Assert.Contains("label \"Sun\" #BF0000", screens[1]);
+        Assert.Contains("label \"Perseus Arm\" #", screens[1]);
+        Assert.DoesNotContain("label \"Perseus Arm\" #9999FF", screens[1]);
+        Assert.Contains("Text \"Search\" #FFFF00", screens[2]);
+        Assert.Contains("label \"M 13\" #00FF00", screens[2]);
+        Assert.Contains("label \"Perseus Arm\" #9999FF", screens[2]);
+    }
+
+    [Fact]
+    public void TheSkyViewShowsTheObjectsWhereTheyStandInTheSkyAndZooms()
+    {
+        Database.ReadData();
+        DSO m13 = Database.DeepSkyObjects.First(d => d.NameComps.Contains("M 13"));
+        using var player = new Player();
+        var screens = Player.Screens(player.Run(string.Join("\n", Start,
+            "click Sky Tool", "frames 2", "screen",
+            "hold Zoom In 1", "screen",
+            "key LeftShift+LeftControl+V", "frames 2", "screen")));
+        // The content spans the screen above the toolbar; RA runs right to left, Dec bottom to top
+        float x = 960 + (float) (0.5 - m13.RA / 24) * 1920, y = 60 + 510 + (float) (m13.Dec / 180) * 1020;
+        Assert.Contains($"M 13 image #00FF00 at ({x:0.##}, {y:0.##})", screens[1]);
+        Assert.Contains("M 2 image #BFBF00", screens[1]);
+        Assert.Contains("M 13 Label \"M 13\" #00FF00", screens[1]);
+        Assert.Contains("Hercules Label \"Hercules\"", screens[1]);
+        Assert.DoesNotContain($"M 13 image #00FF00 at ({x:0.##}, {y:0.##})", screens[2]);
+        Assert.DoesNotContain("Sky View Panel", screens[3]);
+    }
+}
