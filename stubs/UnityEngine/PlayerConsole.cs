@@ -406,10 +406,11 @@ namespace UnityEngine
             }
             foreach (GameObject go in Visible())
             {
-                if (go.GetComponent<TMP_Text>() is TMP_Text label && go.transform is RectTransform && cam != null && !InCanvas(go))
+                if (go.GetComponent<TMP_Text>() is TMP_Text label && cam != null && !InCanvas(go))
                 {
-                    Rect r = TMP_TextUtilities.ScreenRect(label, cam);
-                    string where = r.width > 0 ? " at screen (" + P(r.x + r.width / 2) + ", " + P(r.y + r.height / 2) + ")" : " behind the camera";
+                    // Where the labelled point stands on the screen; the text lies beside it
+                    Vector3 p = cam.WorldToScreenPoint(go.transform.position);
+                    string where = p.z > 0 ? " at screen " + P2(p) : " behind the camera";
                     sb.AppendLine("label " + Quote(label.text) + " " + label.color + where);
                 }
             }

@@ -105,8 +105,8 @@ namespace TMPro
             return ScreenRect(text, camera).Contains(position) ? 0 : -1;
         }
 
-        /// <summary>The screen-space bounds of a text's rect (stand-in only; the console prints it).</summary>
-        public static Rect ScreenRect(TMP_Text text, Camera camera)
+        /// <summary>The screen-space bounds of a text's rect.</summary>
+        private static Rect ScreenRect(TMP_Text text, Camera camera)
         {
             var corners = new Vector3[4];
             ((RectTransform) text.transform).GetWorldCorners(corners);
