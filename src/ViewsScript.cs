@@ -14,12 +14,7 @@ public class ViewsScript : PanelScript
         GameObject viewsInfoPanel = Instantiate(viewsInfoPanelPrefab);
         ViewsInfoScript viewsInfoScript = viewsInfoPanel.GetComponent<ViewsInfoScript>();
         viewsInfoScript.SetTitle(title);
-
-        // The paths have folders (e.g. "Info/Builtin/Messier/..."), which must exist before the
-        // edited text can be saved there.
-        string infoPath = Path.Combine(Application.persistentDataPath, path + OurGalaxy.OUR_GALAXY_FILE_EXTENSION);
-        Directory.CreateDirectory(Path.GetDirectoryName(infoPath));
-        viewsInfoScript.SetInfoPath(infoPath, true);
+        viewsInfoScript.SetInfoPath(Path.Combine(Application.persistentDataPath, path + OurGalaxy.OUR_GALAXY_FILE_EXTENSION), true);
 
         OurGalaxy.instance.PushModal(viewsInfoPanel);
     }

@@ -16,13 +16,14 @@ public class SceneTests
         string first = Player.Screens(player.Output).Single();
         string m13 = Player.LabelPoint(first, "M 13");
         string sun = Player.LabelPoint(first, "Sun");
-        player.Send(string.Join("\n", "mouse 960 545", "wait 0.6", "screen",
+        player.Send(string.Join("\n", "mouse 1300 540", "wait 0.6", "screen",
             "mouse " + m13, "wait 0.6", "screen",
             "mouse " + m13 + " 1", "wait 0.3", "screen",
             "mouse " + sun, "wait 0.6", "screen",
             "click Search Tool", "frames 2", "mouse 1500 800", "wait 0.6", "screen"));
         var screens = Player.Screens(player.Stop());
         Assert.DoesNotContain("label \"M 13\" #00FF00", screens[1]);
+        Assert.Contains("Quick Info Label \"Milky Way Galaxy\"", screens[1]);
         Assert.Contains("label \"M 13\" #00FF00", screens[2]);
         Assert.Contains("Quick Info Label \"M 13: Globular Cluster in Hercules", screens[2]);
         Assert.DoesNotContain("label \"M 13\"", screens[3]);
