@@ -36,7 +36,6 @@ public static class Database
     private const string CatalogueResource = "Catalogue";
     private const double ConstellationLabelDistance = 10000.0;
 
-    private static readonly object ReadLock = new object();
     private static bool _dataRead;
 
     public static DSO sunDSO;
@@ -49,48 +48,35 @@ public static class Database
     /// </summary>
     public static void ReadData()
     {
-        lock (ReadLock)
+        if (_dataRead)
         {
-            if (_dataRead)
-            {
-                return;
-            }
-            TextAsset asset = Resources.Load<TextAsset>(CatalogueResource);
-            if (asset == null)
-            {
-                throw new InvalidOperationException("The catalogue \"" + CatalogueResource + "\" is missing from Resources.");
-            }
-            List<DSO> objects = ParseCatalogue(asset.text);
-
-            sunDSO = new DSO
-            {
-                Type = (int)ObjectTypes.Star,
-                Names = "Sun, Sol",
-                Distance = 0,
-                Magnitude = -26.74,
-                Age = 4600,
-                Metallicity = 0,
-                SpectralType = "G2V"
-            };
-
-            DeepSkyObjects.Clear();
-            DeepSkyObjects.AddRange(objects);
-
-            ConstellationLabels.Clear();
-            for (int i = 0; i < ConstellationData.ConstellationNames.Length; i++)
-            {
-                (double lon, double lat) = Coords.EquatorialToGalactic(ConstellationData.LabelRAs[i], ConstellationData.LabelDecs[i]);
-                (float x, float y, float z) = Utility.Xyz(lon, lat, ConstellationLabelDistance);
-                ConstellationLabels.Add(new ConstellationLabel
-                {
-                    name = ConstellationData.ConstellationNames[i],
-                    x = x,
-                    y = y,
-                    z = z
-                });
-            }
-            _dataRead = true;
+            return;
         }
+        DeepSkyObjects.AddRange(ParseCatalogue(Resources.Load<TextAsset>(CatalogueResource).text));
+        sunDSO = new DSO
+        {
+            Type = (int)ObjectTypes.Star,
+            Names = "Sun, Sol",
+            Distance = 0,
+            Magnitude = -26.74,
+            Age = 4600,
+            Metallicity = 0,
+            SpectralType = "G2V"
+        };
+
+        for (int i = 0; i < ConstellationData.ConstellationNames.Length; i++)
+        {
+            (double lon, double lat) = Coords.EquatorialToGalactic(ConstellationData.LabelRAs[i], ConstellationData.LabelDecs[i]);
+            (float x, float y, float z) = Utility.Xyz(lon, lat, ConstellationLabelDistance);
+            ConstellationLabels.Add(new ConstellationLabel
+            {
+                name = ConstellationData.ConstellationNames[i],
+                x = x,
+                y = y,
+                z = z
+            });
+        }
+        _dataRead = true;
     }
 
     /// <summary>
@@ -130,14 +116,7 @@ public static class Database
                 }
                 continue;
             }
-            try
-            {
-                objects.Add(ParseObject(fields, columns));
-            }
-            catch (Exception e) when (e is FormatException || e is KeyNotFoundException)
-            {
-                throw new FormatException("Catalogue line " + (lineIndex + 1) + ": " + e.Message, e);
-            }
+            objects.Add(ParseObject(fields, columns));
         }
         return objects;
     }
@@ -165,10 +144,6 @@ public static class Database
             NebulaTypeStr = field("NebulaType")
         };
         dso.ApparentHeight = NumberOr(field("Height"), dso.ApparentWidth);
-        if (double.IsNaN(dso.RA) || double.IsNaN(dso.Dec))
-        {
-            throw new FormatException("bad RA or Dec for " + dso.Names);
-        }
         return dso;
     }
 

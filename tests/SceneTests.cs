@@ -92,6 +92,7 @@ public class SceneTests
         var screens = Player.Screens(player.Run(string.Join("\n", Start,
             "click Sky Tool", "frames 2", "screen",
             "hold Zoom In 1", "screen",
+            "click Menu Tool", "click Labels", "click Constellation Labels in Sky View", "key Escape", "frames 2", "screen",
             "key LeftShift+LeftControl+V", "frames 2", "screen")));
         // The content spans the screen above the toolbar; RA runs right to left, Dec bottom to top
         float x = 960 + (float) (0.5 - m13.RA / 24) * 1920, y = 60 + 510 + (float) (m13.Dec / 180) * 1020;
@@ -100,6 +101,8 @@ public class SceneTests
         Assert.Contains("M 13 Label \"M 13\" #00FF00", screens[1]);
         Assert.Contains("Hercules Label \"Hercules\"", screens[1]);
         Assert.DoesNotContain($"M 13 image #00FF00 at ({x:0.##}, {y:0.##})", screens[2]);
-        Assert.DoesNotContain("Sky View Panel", screens[3]);
+        Assert.Contains("M 13 image #00FF00", screens[3]);
+        Assert.DoesNotContain("Hercules Label", screens[3]);
+        Assert.DoesNotContain("Sky View Panel", screens[4]);
     }
 }
