@@ -33,7 +33,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void DragScrollZoomPanResetAndCenterMoveTheCameraAndTheLabelsFollow()
+    public void DragScrollZoomPanDoubleClickResetAndCenterMoveTheCameraAndTheLabelsFollow()
     {
         using var player = new Player();
         var screens = Player.Screens(player.Run(string.Join("\n", Start,
@@ -42,6 +42,7 @@ public class SceneTests
             "hold Zoom In 1", "screen",
             "key LeftControl+DownArrow 1", "screen",
             "key RightArrow", "wait 0.5", "key RightArrow", "screen", "wait 0.3", "screen",
+            "dblclick 960 100", "wait 0.3", "mouse 960 100", "frames 2", "screen", "wait 0.3", "screen",
             "key LeftControl+LeftAlt+R", "wait 1.3", "screen",
             "key LeftControl+LeftAlt+S", "wait 1", "screen")));
         string Camera(int i) => screens[i].Split('\n').First(l => l.StartsWith("camera"));
@@ -52,8 +53,10 @@ public class SceneTests
         Assert.True(Dist(4) > Dist(3) * 1.5f);
         Assert.NotEqual(Camera(4), Camera(5));
         Assert.Equal(Camera(5), Camera(6));
-        Assert.StartsWith("camera at (0, 0, -160000)", Camera(7));
-        Assert.Contains("target at (-26500, 0, -55.8)", screens[8]);
+        Assert.NotEqual(Camera(6), Camera(7));
+        Assert.Equal(Camera(7), Camera(8));
+        Assert.StartsWith("camera at (0, 0, -160000)", Camera(9));
+        Assert.Contains("target at (-26500, 0, -55.8)", screens[10]);
         Assert.Equal(Dist(2) / Dist(1), Player.Number(screens[2], "FOV = ") / Player.Number(screens[1], "FOV = "), 3);
     }
 
