@@ -16,6 +16,8 @@ public class PanelTests
         using var player = new Player();
         string output = player.Run(string.Join("\n", Start,
             "click Search Tool", "type Name Field berk 12", "enter Name Field", "frames 2", "screen Search Results Panel", "click Back Button",
+            "type Name Field alpha orionis", "enter Name Field", "frames 2", "screen Search Results Panel", "click Back Button",
+            "type Name Field |47", "enter Name Field", "frames 2", "screen Search Results Panel", "click Back Button",
             "type Name Field m", "click Stars", "click OB Associations", "click Open Clusters", "click Diffuse Nebulae",
             "click Planetary Nebulae", "click Galaxies", "type Mag Min 6.6",
             "choose Constellation Dropdown " + (System.Array.IndexOf(ConstellationData.ConstellationNames, "Ophiuchus") + 1),
@@ -24,11 +26,15 @@ public class PanelTests
         string[] results = output.Split("> screen Search Results Panel").Skip(1).ToArray();
         Assert.Contains("\"1 Objects Found\"", results[0]);
         Assert.Contains("Name \"Berkeley 12\"", results[0]);
+        Assert.Contains("Icon image Images/IMG_OpenCluster", results[0]);
+        Assert.Contains("Name \"Alpha Ori\"", results[1]);
+        Assert.Contains("\"1 Objects Found\"", results[2]);
+        Assert.Contains("Name \"47 Tucanae\"", results[2]);
         // Globular clusters in Ophiuchus fainter than magnitude 6.6, by their M numbers
-        Assert.Contains("\"3 Objects Found\"", results[1]);
-        Assert.Matches("Name \"M 10\"[^$]*Name \"M 12\"[^$]*Name \"M 107\"", results[1]);
-        Assert.Contains("243 Objects Found\\n<size=24>(First 200 displayed)", results[2]);
-        Assert.Equal(200, Count(results[2], "DSO Cell"));
+        Assert.Contains("\"3 Objects Found\"", results[3]);
+        Assert.Matches("Name \"M 10\"[^$]*Name \"M 12\"[^$]*Name \"M 107\"", results[3]);
+        Assert.Contains("243 Objects Found\\n<size=24>(First 200 displayed)", results[4]);
+        Assert.Equal(200, Count(results[4], "DSO Cell"));
     }
 
     [Fact]
@@ -41,12 +47,12 @@ public class PanelTests
             find, "click Replace All", "frames 2", "screen",
             find, "click Remove All", "frames 2", "screen",
             find, "click NGC 7000", "frames 2", "screen")));
-        Assert.Contains("particles Globular Clusters 35\n", screens[0]);
-        Assert.Contains("particles Emission Nebulae 2\n", screens[0]);
-        Assert.Contains("particles Globular Clusters 3\n", screens[1]);
-        Assert.Contains("particles Emission Nebulae 2\n", screens[1]);
-        Assert.Contains("particles Globular Clusters 0\n", screens[2]);
-        Assert.Contains("particles Emission Nebulae 0\n", screens[2]);
+        Assert.Contains("particles Globular Clusters 35 ", screens[0]);
+        Assert.Contains("particles Emission Nebulae 2 ", screens[0]);
+        Assert.Contains("particles Globular Clusters 3 ", screens[1]);
+        Assert.Contains("particles Emission Nebulae 2 ", screens[1]);
+        Assert.Contains("particles Globular Clusters 0 ", screens[2]);
+        Assert.Contains("particles Emission Nebulae 0 ", screens[2]);
         Assert.Contains("Title \"NGC 7000\"", screens[3]);
         Assert.Contains("Value Text \"NGC 7000, North America Nebula", screens[3]);
     }
@@ -70,10 +76,10 @@ public class InfoAndMenuTests
         Assert.Contains("Remove Button image #33334C [button]", screens[0]);
         Assert.DoesNotContain("Stargazing App Button", screens[0]);
         Assert.Contains("OpenURL: https://duckduckgo.com/?q=M+13%2C+NGC+6205%2C+Hercules+Globular+Cluster+Globular+Cluster", output);
-        Assert.Contains("particles Globular Clusters 34\n", screens[1]);
+        Assert.Contains("particles Globular Clusters 34 ", screens[1]);
         Assert.Contains("Add Button image #33334C [button]", screens[2]);
         Assert.Contains("Center Button image #33334C [button, disabled]", screens[2]);
-        Assert.Contains("particles Globular Clusters 35\n", screens[3]);
+        Assert.Contains("particles Globular Clusters 35 ", screens[3]);
         Assert.Contains("Title \"The Galaxy\"", screens[4]);
         Assert.Contains("Description \"\\nThe Milky Way", screens[4]);
         Assert.DoesNotContain("Info Toolbar", screens[4]);

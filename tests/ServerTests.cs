@@ -67,7 +67,7 @@ public sealed class ServerTests : IDisposable
         var screens = Player.Screens(Run(player, string.Join("\n", "wait 2", "key Escape",
             "open " + link, "wait 1", "screen", "open file://" + Uri.EscapeDataString(file).Replace("%2F", "/"), "frames 2", "screen")));
         Assert.Contains("camera at (1000, -50000, -100)", screens[0]);
-        Assert.Contains("particles Galaxies 1\n", screens[0]);
+        Assert.Contains("particles Galaxies 1 ", screens[0]);
         Assert.Contains("label \"M 31\" #00FF00", screens[0]);
         Assert.Contains("camera at (2000, -50000, -100)", screens[1]);
         Assert.Contains("label \"M 42\" #00FF00", screens[1]);

@@ -13,7 +13,7 @@ public class StartTests
         using var player = new Player();
         string first = Player.Screens(player.Run("wait 2.5\nscreen")).Single();
         Assert.Contains("camera at (0, -160000, -5)", first);
-        Assert.Contains("particles Globular Clusters " + globulars + "\n", first);
+        Assert.Contains("particles Globular Clusters " + globulars + " ", first);
         Assert.Contains("label \"M 13\" #00FF00", first);
         Assert.Contains("label \"Sun\" #FFCC00", first);
         Assert.Contains("Help Text \"QUICK START", first);
@@ -33,7 +33,7 @@ public class StartTests
         string restored = Player.Screens(player.Run("wait 1\nscreen")).Single();
         string World(string screen) => screen.Substring(screen.IndexOf("== world"));
         Assert.Contains("object Thin Disk", restored);
-        Assert.Contains("particles Galaxies 3\n", restored);
+        Assert.Contains("particles Galaxies 3 ", restored);
         Assert.Contains("label \"M 66\" #00FF00", restored);
         Assert.Equal(World(saved), World(restored));
 

@@ -24,19 +24,19 @@ public class ViewsTests
             "click Views Tool", "click Constellations", "click Info Button", "frames 2", "screen Info Text"));
         var screens = Player.Screens(output);
         Assert.Contains("camera at (0, -165000, -5000)", screens[0]);
-        Assert.Contains("particles Globular Clusters 20\n", screens[0]);
+        Assert.Contains("particles Globular Clusters 20 ", screens[0]);
         Assert.Contains("label \"M 13\"", screens[0]);
-        Assert.Contains("particles Galaxies 3\n", screens[1]);
+        Assert.Contains("particles Galaxies 3 ", screens[1]);
         Assert.Contains("label \"M 66\" #00FF00", screens[1]);
         Assert.Contains("label \"NGC 3628\" #BFBF00", screens[1]);
-        Assert.Contains("particles Stars 8\n", screens[2]);
+        Assert.Contains("particles Stars 8 ", screens[2]);
         Assert.Contains("label \"Sun\" #00FF00", screens[2]);
         Assert.Contains("label \"Rigel\"", screens[2]);
-        Assert.Contains("particles Reflection Nebulae 9\n", screens[3]);
+        Assert.Contains("particles Reflection Nebulae 9 ", screens[3]);
         Assert.Contains("label \"NGC 6974\"", screens[3]);
-        Assert.Contains("particles Globular Clusters 13\n", screens[4]);
-        Assert.Contains("particles OB Associations 10\n", screens[5]);
-        Assert.Contains("particles Open Clusters 18\n", screens[6]);
+        Assert.Contains("particles Globular Clusters 13 ", screens[4]);
+        Assert.Contains("particles OB Associations 10 ", screens[5]);
+        Assert.Contains("particles Open Clusters 18 ", screens[6]);
         Assert.Contains("the constellation Vulpecula", output.Split("> screen Info Text")[1]);
     }
 

@@ -394,14 +394,15 @@ namespace UnityEngine
                     || go.GetComponent<StaticWireframeRenderer>() != null;
                 if (shown && go.GetComponent<TMP_Text>() == null && go.GetComponent<ParticleSystem>() == null)
                 {
-                    sb.AppendLine("object " + go.name + " at " + P(go.transform.position));
+                    Material material = go.GetComponent<StaticWireframeRenderer>()?.wireMaterial ?? go.GetComponent<Renderer>()?.material;
+                    sb.AppendLine("object " + go.name + " at " + P(go.transform.position) + (material != null ? " " + material.color : ""));
                 }
             }
             foreach (GameObject go in Visible())
             {
                 if (go.GetComponent<ParticleSystem>() is ParticleSystem ps)
                 {
-                    sb.AppendLine("particles " + go.name + " " + ps.particleCount);
+                    sb.AppendLine("particles " + go.name + " " + ps.particleCount + " " + go.GetComponent<Renderer>()?.material?.mainTexture?.name);
                 }
             }
             foreach (GameObject go in Visible())
@@ -446,7 +447,7 @@ namespace UnityEngine
             }
             if (go.GetComponent<Image>() is Image image)
             {
-                line.Append(" image " + image.color);
+                line.Append(" image " + (image.sprite != null ? image.sprite.name + " " : "") + image.color);
             }
             if (go.GetComponent<Button>() is Button button)
             {
