@@ -48,7 +48,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
         public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
         public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown;
-        public static bool GetMouseButtonUp(int button) => button == 0 && mouseUp;
         public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? scroll : 0;
 
         public static Touch GetTouch(int index)
@@ -145,15 +144,8 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Get(key) is string v ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
         public static void SetInt(string key, int value) => Set(key, value);
-        public static float GetFloat(string key, float defaultValue = 0) => Get(key) is string v ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static string GetString(string key, string defaultValue = "") => Get(key) ?? defaultValue;
         public static void SetString(string key, string value) => Set(key, value);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void Save()
-        {
-        }
     }
 
     public class TextAsset : Object
@@ -167,10 +159,6 @@ namespace UnityEngine
     }
 
     public class Texture : Object
-    {
-    }
-
-    public class Texture2D : Texture
     {
     }
 
@@ -215,8 +203,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(message);
-        public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.Out.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.Out.WriteLine(e.GetType().Name + ": " + e.Message + " " + e.StackTrace?.Split('\n')[0].Trim());
     }
 }

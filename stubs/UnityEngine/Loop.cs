@@ -34,12 +34,8 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines() => PlayerLoop.coroutines.Where(c => c.owner == this).ToList().ForEach(c => c.stopped = true);
-
         public void Invoke(string methodName, float time) =>
             PlayerLoop.invokes.Add((this, methodName, Time.realtimeSinceStartup + time));
-
-        public void CancelInvoke() => PlayerLoop.invokes.RemoveAll(i => i.target == this);
     }
 
     public sealed class Coroutine

@@ -209,9 +209,6 @@ namespace UnityEngine
 
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             PlayerLoop.sceneObjects.Where(go => go.tag == tag && go.activeInHierarchy && !go.destroyed).ToArray();
-
-        public static GameObject Find(string name) =>
-            PlayerLoop.sceneObjects.FirstOrDefault(go => go.name == name && go.activeInHierarchy && !go.destroyed);
     }
 
     public class Component : Object
@@ -280,7 +277,6 @@ namespace UnityEngine
         public Vector3 lossyScale => parentField is null ? localScale : Vector3.Scale(parentField.lossyScale, localScale);
 
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)
@@ -295,8 +291,6 @@ namespace UnityEngine
             Vector3 v = Quaternion.Inverse(localRotation) * (local - localPosition);
             return new Vector3(v.x / localScale.x, v.y / localScale.y, v.z / localScale.z);
         }
-
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
@@ -326,17 +320,6 @@ namespace UnityEngine
                 parentField.children.Add(this);
             }
         }
-
-        public void SetAsFirstSibling()
-        {
-            if (parentField != null)
-            {
-                parentField.children.Remove(this);
-                parentField.children.Insert(0, this);
-            }
-        }
-
-        public int GetSiblingIndex() => parentField?.children.IndexOf(this) ?? 0;
 
         /// <summary>A child by name, or a path of names separated by '/'.</summary>
         public Transform Find(string path)

@@ -26,10 +26,6 @@ namespace TMPro
     {
     }
 
-    public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
     public class TMP_Dropdown : Selectable
     {
         public class OptionData

@@ -8,10 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
-    public delegate void UnityAction<T0>(T0 arg0);
-
     /// <summary>A call set up in the scene: a method of a target, with an optional fixed argument.</summary>
     public class PersistentCall
     {
@@ -35,8 +31,6 @@ namespace UnityEngine.Events
         {
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument, hasArgument = true });
         }
-
-        public int GetPersistentEventCount() => persistentCalls.Count;
 
         protected void InvokePersistent(object dynamicArgument)
         {
@@ -79,32 +73,12 @@ namespace UnityEngine.Events
 
     public class UnityEvent : UnityEventBase
     {
-        private readonly List<UnityAction> _listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
-
-        public void Invoke()
-        {
-            InvokePersistent(null);
-            _listeners.ToList().ForEach(l => l());
-        }
+        public void Invoke() => InvokePersistent(null);
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
-        private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
-
-        public void Invoke(T0 arg0)
-        {
-            InvokePersistent(arg0);
-            _listeners.ToList().ForEach(l => l(arg0));
-        }
+        public void Invoke(T0 arg0) => InvokePersistent(arg0);
     }
 }
 
