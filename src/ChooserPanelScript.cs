@@ -11,11 +11,7 @@ public class ChooserPanelScript : PanelScript
 
     public override void CellClicked(GameObject cell)
     {
-        CellScript cellScript = cell.GetComponent<CellScript>();
-        if (cellScript != null && cellScript.index >= 0 && cellScript.index < panelPrefabs.Count)
-        {
-            GameObject panel = Instantiate(panelPrefabs[cellScript.index]);
-            OurGalaxy.instance.PushModal(panel);
-        }
+        GameObject panel = Instantiate(panelPrefabs[cell.GetComponent<CellScript>().index]);
+        OurGalaxy.instance.PushModal(panel);
     }
 }

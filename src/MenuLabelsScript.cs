@@ -67,9 +67,6 @@ public class MenuLabelsScript : PanelScript {
 
 	public override void SliderChanged(GameObject cell) {
 		SliderCellScript sliderCellScript = cell.GetComponent<SliderCellScript>();
-		if (sliderCellScript == null)
-			return;
-
 		if (sliderCellScript == brightStarsLimitScript)
 			OurGalaxy.instance.UpdateBrightStarLimit(sliderCellScript.slider.value);
 		else if (sliderCellScript == deepSkyLimitScript)
