@@ -824,7 +824,6 @@ public class OurGalaxy : MonoBehaviour {
 
 	private void HandleKeys() {
 
-        if (!HasModalPanels) {
             if (Input.GetKeyDown(KeyCode.LeftShift) || Input.GetKeyDown(KeyCode.RightShift))
             {
                 _shiftDown = true;
@@ -853,7 +852,9 @@ public class OurGalaxy : MonoBehaviour {
 			    _altDown = true;
 		    if (Input.GetKeyUp(KeyCode.LeftAlt) || Input.GetKeyUp(KeyCode.RightAlt))
 			    _altDown = false;
-            else if (Input.GetKeyUp(KeyCode.R) && _altDown && _commandDown)
+
+        if (!HasModalPanels) {
+            if (Input.GetKeyUp(KeyCode.R) && _altDown && _commandDown)
                 ResetOrientation ();
             else if (Input.GetKeyUp(KeyCode.F) && _altDown && _commandDown)
                 OrientToFace ();
@@ -1109,6 +1110,7 @@ public class OurGalaxy : MonoBehaviour {
                     c.gvLabelTextComp = textComp;
                 }
             }
+            UpdateConstLabelsColor ();
 		    InvalidateLastCameraPosition ();
         } else {
             foreach (var c in Database.ConstellationLabels) {
@@ -1265,6 +1267,9 @@ public class OurGalaxy : MonoBehaviour {
             Utility.ColorizeForNightVision(_darkMatterHaloObj);
             if (!settingsMgr.values.showingSkyView) {
                 Utility.ColorizeForNightVision(_skyViewPanel);
+            }
+            if (!_fpsLabel.gameObject.activeSelf) {
+                Utility.ColorizeForNightVision(_fpsLabel.gameObject);
             }
 
             if (SkyViewWantsUpdate) {

@@ -48,6 +48,6 @@ public class ViewsOBAssocScript : ViewsScript
 
     public void ShowAllOBAssociationsInfo()
     {
-        ShowInfoPanel("All Stars", "Info/Builtin/OBAssociations/AllOBAssociations");
+        ShowInfoPanel("All OB Associations", "Info/Builtin/OBAssociations/AllOBAssociations");
     }
 }

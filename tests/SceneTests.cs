@@ -74,7 +74,8 @@ public class SceneTests
         using var player = new Player();
         var screens = Player.Screens(player.Run(string.Join("\n", Start,
             "click Menu Tool", "click Labels", "click Label Spiral Arms", "click Back Button", "click Visibility", "click Thin Disk", "key Escape",
-            "click Night Vision Tool", "frames 2", "screen",
+            "click Night Vision Tool", "click Menu Tool", "click Labels", "click Constellation Labels in Galaxy View",
+            "click Back Button", "click Visibility", "click Show FPS", "key Escape", "frames 2", "screen",
             "key LeftShift+LeftControl+N", "frames 2", "screen")));
         Assert.Contains("Text \"Search\" #B20000", screens[1]);
         Assert.Contains("label \"M 13\" #E60000", screens[1]);
@@ -82,6 +83,8 @@ public class SceneTests
         Assert.Contains("object Thin Disk at (0, 0, 0) #B200004C", screens[1]);
         Assert.Contains("particles Globular Clusters 35 gcTexture_Night", screens[1]);
         Assert.Contains("label \"Perseus Arm\" #", screens[1]);
+        Assert.Contains("label \"Hercules\" #A10000", screens[1]);
+        Assert.Matches("FPS Label \"[^\"]*\" #B20000", screens[1]);
         Assert.DoesNotContain("label \"Perseus Arm\" #9999FF", screens[1]);
         Assert.Contains("Text \"Search\" #FFFF00", screens[2]);
         Assert.Contains("label \"M 13\" #00FF00", screens[2]);

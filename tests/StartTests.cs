@@ -57,7 +57,7 @@ public class StartTests
             "key LeftShift+LeftControl+I", "screen", "key Escape",
             "key LeftShift+LeftControl+S", "screen", "key Escape",
             "key LeftShift+LeftControl+M", "screen", "key Escape",
-            "key LeftShift+LeftControl+H", "screen", "key Escape", "screen"));
+            "key LeftShift+LeftControl+H", "screen", "key Escape", "key I", "frames 2", "screen"));
         var screens = Player.Screens(output);
         Assert.Contains("Name Field image #FFFFFF [field \"\", focused]", screens[0]);
         string afterTab = output.Split("> screen Name Field")[1];
