@@ -45,6 +45,8 @@ public class SettingsMgr
         SettingsValues newValues = JsonConvert.DeserializeObject<SettingsValues>(str);
         if (apply)
         {
+            // A whole view replaces the objects shown, as the views do through OurGalaxy.Show
+            OurGalaxy.instance.RemoveAllDSOsOfType(DSO.AllTypes);
             Apply(newValues);
         }
         else
@@ -55,9 +57,28 @@ public class SettingsMgr
     }
 
     /// <summary>
-    /// Takes from the running scene what the saved view holds, then writes it to the defaults file.
+    /// Writes the current view (see WritetoString) to the defaults file.
     /// </summary>
     public void WriteToDefaults()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(DefaultsPath));
+        File.WriteAllText(DefaultsPath, WritetoString());
+    }
+
+    /// <summary>
+    /// Writes the values as they are, as the views' info files hold them.
+    /// </summary>
+    public void WriteToFile(string path)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, JsonConvert.SerializeObject(values, Formatting.Indented));
+    }
+
+    /// <summary>
+    /// Takes from the running scene what the saved view holds, and returns it as the defaults
+    /// file holds it (a shared view is the same).
+    /// </summary>
+    public string WritetoString()
     {
         OurGalaxy ourGalaxy = OurGalaxy.instance;
         Vector3 cameraPosition = ourGalaxy.cameraComp.transform.position;
@@ -73,17 +94,6 @@ public class SettingsMgr
             }
         }
         values.selectedDSO = ourGalaxy.SelectedDSO == null ? null : ourGalaxy.SelectedDSO.Names;
-        WriteToFile(DefaultsPath);
-    }
-
-    public void WriteToFile(string path)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-        File.WriteAllText(path, WritetoString());
-    }
-
-    public string WritetoString()
-    {
         return JsonConvert.SerializeObject(values, Formatting.Indented);
     }
 }

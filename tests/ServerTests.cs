@@ -45,6 +45,10 @@ public sealed class ServerTests : IDisposable
         Assert.Equal(2, uploads.Length);
         Assert.Contains("Presumably Uploaded", output);
         Assert.All(uploads, u => Assert.NotNull(JsonConvert.DeserializeObject<SettingsValues>(File.ReadAllText(u))));
+        // The last upload holds the view as the defaults file, written at the quit, holds it
+        string defaults = File.ReadAllText(Path.Combine(player.Home, ".local/share/OurGalaxy/!Defaults.ourgalaxy"));
+        Assert.Equal(defaults, File.ReadAllText(uploads.OrderBy(File.GetLastWriteTimeUtc).Last()));
+        Assert.Equal(35, JsonConvert.DeserializeObject<SettingsValues>(defaults).savedDSOs.Count);
     }
 
     private static string View(string name, float cameraX)
@@ -68,10 +72,11 @@ public sealed class ServerTests : IDisposable
             "open " + link, "wait 1", "screen", "open file://" + Uri.EscapeDataString(file).Replace("%2F", "/"), "frames 2", "screen")));
         Assert.Contains("camera at (1000, -50000, -100)", screens[0]);
         Assert.Contains("particles Galaxies 1 ", screens[0]);
+        Assert.Contains("particles Globular Clusters 0 ", screens[0]);
         Assert.Contains("label \"M 31\" #00FF00", screens[0]);
         Assert.Contains("camera at (2000, -50000, -100)", screens[1]);
         Assert.Contains("label \"M 42\" #00FF00", screens[1]);
-        Assert.DoesNotContain("label \"M 31\" #00FF00", screens[1]);
+        Assert.Contains("particles Galaxies 0 ", screens[1]);
 
         using var coldStart = new Player();
         Assert.Contains("label \"M 31\" #00FF00", Run(coldStart, "wait 2.5\nscreen", link));
