@@ -35,7 +35,7 @@ public class CatalogueTests
         int count = Database.DeepSkyObjects.Count;
         Database.ReadData();
         Assert.Equal(count, Database.DeepSkyObjects.Count);
-        Assert.InRange(count, 150, 250);
+        Assert.InRange(count, 400, 600);
         Assert.Equal(88, Database.ConstellationLabels.Count);
         Assert.Equal("Sun, Sol", Database.sunDSO.Names);
         Assert.DoesNotContain(Database.sunDSO, Database.DeepSkyObjects);

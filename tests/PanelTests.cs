@@ -33,7 +33,8 @@ public class PanelTests
         // Globular clusters in Ophiuchus fainter than magnitude 6.6, by their M numbers
         Assert.Contains("\"3 Objects Found\"", results[3]);
         Assert.Matches("Name \"M 10\"[^$]*Name \"M 12\"[^$]*Name \"M 107\"", results[3]);
-        Assert.Contains("243 Objects Found\\n<size=24>(First 200 displayed)", results[4]);
+        Database.ReadData();
+        Assert.Contains(Database.DeepSkyObjects.Count + " Objects Found\\n<size=24>(First 200 displayed)", results[4]);
         Assert.Equal(200, Count(results[4], "DSO Cell"));
     }
 

@@ -21,6 +21,8 @@ public class ViewsTests
             View("Globular Clusters", "Core-Collapsed Globulars"),
             View("OB Associations", "All OB Associations"),
             View("Open Clusters", "Young Open Clusters"),
+            View("Constellations", "Hercules"),
+            View("Constellations", "Draco"),
             "click Views Tool", "click Constellations", "click Info Button", "frames 2", "screen Info Text"));
         var screens = Player.Screens(output);
         Assert.Contains("camera at (0, -165000, -5000)", screens[0]);
@@ -37,6 +39,10 @@ public class ViewsTests
         Assert.Contains("particles Globular Clusters 13 ", screens[4]);
         Assert.Contains("particles OB Associations 10 ", screens[5]);
         Assert.Contains("particles Open Clusters 18 ", screens[6]);
+        Assert.Contains("particles Stars 4 ", screens[7]);
+        Assert.Contains("label \"Kornephoros\"", screens[7]);
+        Assert.Contains("particles Stars 3 ", screens[8]);
+        Assert.Contains("label \"Eltanin\"", screens[8]);
         Assert.Contains("the constellation Vulpecula", output.Split("> screen Info Text")[1]);
     }
 
