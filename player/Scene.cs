@@ -556,6 +556,9 @@ public static class Scene
         canvas.skyBtn.onClick.AddPersistentListener(canvas, "ToggleSkyView", canvas.skyBtn);
         canvas.galaxyBtnImage = canvas.galaxyBtn.GetComponent<Image>();
         canvas.skyBtnImage = canvas.skyBtn.GetComponent<Image>();
+        // As OurGalaxy.SkyViewVisibilityChanged colours them for the galaxy view
+        canvas.galaxyBtnImage.color = new Color(0.8117647f, 0.8117647f, 0.3882353f);
+        canvas.skyBtnImage.color = new Color(0.5372549f, 0.5372549f, 0.38039216f);
         canvas.zoomInBtn = ZoomButton("Zoom In", bar, 920, "+", canvas);
         canvas.zoomOutBtn = ZoomButton("Zoom Out", bar, 980, "-", canvas);
         canvas.distanceLabel = Label("Distance Label", bar, 1050, 30, 280, 30, "");

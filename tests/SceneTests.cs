@@ -20,7 +20,7 @@ public class SceneTests
             "mouse " + m13, "wait 0.6", "screen",
             "mouse " + m13 + " 1", "wait 0.3", "screen",
             "mouse " + sun, "wait 0.6", "screen",
-            "click Search Tool", "frames 2", "mouse 1500 800", "wait 0.6", "screen"));
+            "click Search Tool", "frames 2", "drag 100 300 400 300", "wait 0.6", "screen", "mouse 1500 800", "wait 0.6", "screen"));
         var screens = Player.Screens(player.Stop());
         Assert.DoesNotContain("label \"M 13\" #00FF00", screens[1]);
         Assert.Contains("Quick Info Label \"Milky Way Galaxy\"", screens[1]);
@@ -29,7 +29,10 @@ public class SceneTests
         Assert.DoesNotContain("label \"M 13\"", screens[3]);
         Assert.Contains("label \"Sun\" #00FF00", screens[4]);
         Assert.Contains("Quick Info Label \"Sun: ", screens[4]);
-        Assert.DoesNotContain("Search Panel", screens[5]);
+        // A drag on the panel's body leaves the camera alone
+        Assert.Contains("Search Panel", screens[5]);
+        Assert.Equal(screens[4].Split("== world")[1], screens[5].Split("== world")[1]);
+        Assert.DoesNotContain("Search Panel", screens[6]);
     }
 
     [Fact]
@@ -99,11 +102,16 @@ public class SceneTests
         Database.ReadData();
         DSO m13 = Database.DeepSkyObjects.First(d => d.NameComps.Contains("M 13"));
         using var player = new Player();
-        var screens = Player.Screens(player.Run(string.Join("\n", Start,
+        string output = player.Run(string.Join("\n", Start, "screen Toolbar",
             "click Sky Tool", "frames 2", "screen",
-            "hold Zoom In 1", "screen",
+            "drag 900 500 1100 500", "hold Zoom In 1", "screen",
             "click Menu Tool", "click Labels", "click Constellation Labels in Sky View", "key Escape", "frames 2", "screen",
-            "key LeftShift+LeftControl+V", "frames 2", "screen")));
+            "key LeftShift+LeftControl+V", "frames 2", "screen"));
+        var screens = Player.Screens(output);
+        // At the start the Galaxy button shows the active view; the sky view takes the pointer
+        Assert.Contains("Galaxy Tool image #CFCF63", output.Split("> screen Toolbar")[1].Split("> click")[0]);
+        string Camera(int i) => screens[i].Split('\n').First(l => l.StartsWith("camera"));
+        Assert.Equal(Camera(1), Camera(2));
         // The content spans the screen above the toolbar; RA runs right to left, Dec bottom to top
         float x = 960 + (float) (0.5 - m13.RA / 24) * 1920, y = 60 + 510 + (float) (m13.Dec / 180) * 1020;
         Assert.Contains($"M 13 image #00FF00 at ({x:0.##}, {y:0.##})", screens[1]);

@@ -77,12 +77,14 @@ public class StartTests
         using var player = new Player();
         var screens = Player.Screens(player.Run(string.Join("\n", "wait 2", "key Escape",
             "click Search Tool", "frames 2", "screen", "type Dec Min 10", "wait 1", "screen", "key Escape",
-            "click Views Tool", "click Messier", "click All Messier Objects Info", "click Edit Button", "wait 1", "screen"),
+            "click Views Tool", "click Messier", "click All Messier Objects Info", "click Edit Button", "wait 1", "screen",
+            "click Edit Button", "click Edit Button", "wait 1", "screen"),
             "--platform", "Android"));
         Assert.DoesNotContain("Blank Space", screens[0]);
         Assert.Contains("Blank Space", screens[1]);
         Assert.NotEqual(Line(screens[0], "Range Fields"), Line(screens[1], "Range Fields"));
         Assert.Contains("Views Info Panel image #1A1A33E6 at (0, 0)", screens[2]);
+        Assert.Contains("Views Info Panel image #1A1A33E6 at (0, 0)", screens[3]);
     }
 
     private static string Line(string screen, string name) => screen.Split('\n').First(l => l.TrimStart().StartsWith(name));

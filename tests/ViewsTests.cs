@@ -23,7 +23,7 @@ public class ViewsTests
             View("Open Clusters", "Young Open Clusters"),
             View("Constellations", "Hercules"),
             View("Constellations", "Draco"),
-            "click Views Tool", "click Constellations", "click Info Button", "frames 2", "screen Info Text"));
+            "click Views Tool", "click Constellations", "click Orion Info", "frames 2", "screen Info Text"));
         var screens = Player.Screens(output);
         Assert.Contains("camera at (0, -165000, -5000)", screens[0]);
         Assert.Contains("particles Globular Clusters 20 ", screens[0]);
@@ -43,7 +43,7 @@ public class ViewsTests
         Assert.Contains("label \"Kornephoros\"", screens[7]);
         Assert.Contains("particles Stars 3 ", screens[8]);
         Assert.Contains("label \"Eltanin\"", screens[8]);
-        Assert.Contains("the constellation Vulpecula", output.Split("> screen Info Text")[1]);
+        Assert.Contains("the constellation Orion", output.Split("> screen Info Text")[1]);
     }
 
     [Fact]

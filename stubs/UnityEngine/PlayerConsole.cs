@@ -87,8 +87,8 @@ namespace UnityEngine
                 {
                     case "frames": return Frames(int.Parse(words[1], Inv));
                     case "wait": return Wait(F(words[1]));
-                    case "click": return Click(rest);
-                    case "hold": return Hold(NameBefore(rest, 1), F(words.Last()));
+                    case "click": return Click(Find<Button>(rest), rest);
+                    case "hold": return Hold(Find<EventTrigger>(NameBefore(rest, 1)), F(words.Last()));
                     case "type": return Type(rest);
                     case "enter": return Enter(rest);
                     case "choose": Find<TMP_Dropdown>(NameBefore(rest, 1)).value = int.Parse(words.Last(), Inv); return OneFrame();
@@ -157,13 +157,16 @@ namespace UnityEngine
 
         /// <summary>
         /// The top-most active object with this name and component, or else one with the component
-        /// that shows this text (a cell or a button by its caption).
+        /// that shows this text (a cell or a button by its caption), or else for "ROW Info" the Info
+        /// Button of the row that shows ROW (rows made at run time from one cell).
         /// </summary>
         private static GameObject FindObject(string name, Type component = null)
         {
             List<GameObject> visible = Visible().Where(g => component == null || g.GetComponent(component) != null).ToList();
             GameObject found = visible.LastOrDefault(g => g.name == name)
-                ?? visible.LastOrDefault(g => g.Hierarchy(false).Any(c => TextOf(c) == name));
+                ?? visible.LastOrDefault(g => g.Hierarchy(false).Any(c => TextOf(c) == name))
+                ?? visible.LastOrDefault(g => g.name == "Info Button" && name.EndsWith(" Info")
+                    && g.transform.parent.gameObject.Hierarchy(false).Any(c => TextOf(c) == name[..^" Info".Length]));
             return found ?? throw new ArgumentException("nothing called '" + name + "' is on the screen");
         }
 
@@ -171,23 +174,24 @@ namespace UnityEngine
 
         // ---- commands
 
-        private static IEnumerator Click(string name)
+        private static IEnumerator Click(Button button, string name)
         {
-            Button button = Find<Button>(name);
             if (!button.interactable)
             {
                 Console.Out.WriteLine("'" + name + "' is disabled");
                 yield break;
             }
+            // A press selects what it presses
+            EventSystem.current.SetSelectedGameObject(button.gameObject);
             EventSystem.pointerOverUI = true;
             PlayerLoop.Safely(() => button.onClick.Invoke());
             yield return null;
             EventSystem.pointerOverUI = false;
         }
 
-        private static IEnumerator Hold(string name, float seconds)
+        private static IEnumerator Hold(EventTrigger trigger, float seconds)
         {
-            EventTrigger trigger = Find<EventTrigger>(name);
+            EventSystem.current.SetSelectedGameObject(trigger.gameObject);
             EventSystem.pointerOverUI = true;
             PlayerLoop.Safely(() => trigger.Fire(EventTriggerType.PointerDown));
             float end = Time.realtimeSinceStartup + seconds;

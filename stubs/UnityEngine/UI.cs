@@ -263,9 +263,29 @@ namespace UnityEngine.EventSystems
             selected?.GetComponent<TMPro.TMP_InputField>()?.onSelect.Invoke(selected.GetComponent<TMPro.TMP_InputField>().text);
         }
 
-        public bool IsPointerOverGameObject() => pointerOverUI;
+        public bool IsPointerOverGameObject() => pointerOverUI || ImageAt(Input.mousePosition);
 
-        public bool IsPointerOverGameObject(int pointerId) => pointerOverUI;
+        public bool IsPointerOverGameObject(int pointerId) => IsPointerOverGameObject();
+
+        /// <summary>
+        /// Whether an active UI image, which takes the pointer's raycasts, covers this screen point.
+        /// </summary>
+        private static bool ImageAt(Vector3 point)
+        {
+            var corners = new Vector3[4];
+            foreach (GameObject go in PlayerLoop.sceneObjects)
+            {
+                if (!go.destroyed && go.activeInHierarchy && go.GetComponent<UI.Image>() != null && go.transform is RectTransform rt)
+                {
+                    rt.GetWorldCorners(corners);
+                    if (point.x >= corners[0].x && point.x <= corners[2].x && point.y >= corners[0].y && point.y <= corners[2].y)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
     }
 
     public enum EventTriggerType
