@@ -57,12 +57,12 @@ public class SettingsMgr
     }
 
     /// <summary>
-    /// Writes the current view (see WritetoString) to the defaults file.
+    /// Takes the current view from the scene, then writes it to the defaults file.
     /// </summary>
     public void WriteToDefaults()
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(DefaultsPath));
-        File.WriteAllText(DefaultsPath, WritetoString());
+        TakeViewFromScene();
+        WriteToFile(DefaultsPath);
     }
 
     /// <summary>
@@ -71,14 +71,23 @@ public class SettingsMgr
     public void WriteToFile(string path)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path));
-        File.WriteAllText(path, JsonConvert.SerializeObject(values, Formatting.Indented));
+        File.WriteAllText(path, Serialized());
     }
 
     /// <summary>
-    /// Takes from the running scene what the saved view holds, and returns it as the defaults
-    /// file holds it (a shared view is the same).
+    /// Takes the current view from the scene and returns it as the defaults file holds it (a
+    /// shared view is the same).
     /// </summary>
     public string WritetoString()
+    {
+        TakeViewFromScene();
+        return Serialized();
+    }
+
+    /// <summary>
+    /// Takes from the running scene what the saved view holds.
+    /// </summary>
+    private void TakeViewFromScene()
     {
         OurGalaxy ourGalaxy = OurGalaxy.instance;
         Vector3 cameraPosition = ourGalaxy.cameraComp.transform.position;
@@ -94,6 +103,10 @@ public class SettingsMgr
             }
         }
         values.selectedDSO = ourGalaxy.SelectedDSO == null ? null : ourGalaxy.SelectedDSO.Names;
+    }
+
+    private string Serialized()
+    {
         return JsonConvert.SerializeObject(values, Formatting.Indented);
     }
 }
