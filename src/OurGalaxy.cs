@@ -559,7 +559,8 @@ public class OurGalaxy : MonoBehaviour {
 	}
 
 	public void CenterOnSelectedObject() {
-		_animation = new SetTargetAnimation (this, 0.5f, ParticlePositionFor (_selectedDSO));
+		if (_selectedDSO != null)
+			_animation = new SetTargetAnimation (this, 0.5f, ParticlePositionFor (_selectedDSO));
 	}
 
 	private void CheckForAnnouncement() {
@@ -575,6 +576,13 @@ public class OurGalaxy : MonoBehaviour {
 		string okTitle = "";
 		string actionTitle = "Our Galaxy";
 		string actionUrl = "";
+		var wc = (WebClient) sender;
+		wc.DownloadStringCompleted -= CheckForAnnouncementCallback;
+		wc.Dispose();
+		if (e.Error != null) {
+			Debug.Log(e.Error.Message);
+			return;
+		}
 		var result = e.Result;
 
 		const string lastAnnouncementKey = "LastAnnouncementStr";
@@ -686,6 +694,7 @@ public class OurGalaxy : MonoBehaviour {
             Debug.Log ("Read settings: " + webRequest.downloadHandler.text);
             settingsMgr.ReadFromString (webRequest.downloadHandler.text, true);
         }
+        webRequest.Dispose ();
 
         cameraComp.cullingMask = -1;
     }
@@ -2376,7 +2385,7 @@ public class OurGalaxy : MonoBehaviour {
 		}
 
         var halfAngleInRads = Coords.ToRadians(cameraComp.fieldOfView * (1f * Screen.width / Screen.height) / 2.0f);
-        var distAcross = 2.0 * Math.Atan (halfAngleInRads) * distToCenter;
+        var distAcross = 2.0 * Math.Tan (halfAngleInRads) * distToCenter;
         if (distAcross < 10) {
 			_fovLabel.text = $"FOV = {distAcross:N2} ly";
 		} else {

@@ -21,6 +21,7 @@ public class ViewsInfoScript : PanelScript
     private string _infoPath;
     private Vector2 _oldAnchoredPosition;
     private Vector2 _oldSizeDelta;
+    private bool _movedUp;
 
     private static float LeftSafeInset()
     {
@@ -80,13 +81,15 @@ public class ViewsInfoScript : PanelScript
         settingsMgr.values.infoStr = inputField.text;
         settingsMgr.WriteToFile(_infoPath);
 
-        // Restores the size and position saved by MoveInputFieldUp; if MoveInputFieldUp never ran,
-        // both stored vectors are still zero.
-        if (Utility.IsMobile())
+        // Restores the size and position saved by MoveInputFieldUp, if it ran; a pending move is
+        // cancelled.
+        CancelInvoke("MoveInputFieldUp");
+        if (Utility.IsMobile() && _movedUp)
         {
 			RectTransform r = GetComponent<RectTransform>();
 			r.anchoredPosition = _oldAnchoredPosition;
 			r.sizeDelta = _oldSizeDelta;
+			_movedUp = false;
         }
     }
 
@@ -110,8 +113,12 @@ public class ViewsInfoScript : PanelScript
         float screenScale = OurGalaxy.instance.ScreenScale;
         RectTransform r = GetComponent<RectTransform>();
         int keyboardHeight = Utility.GetKeyboardHeight(false);
-        _oldAnchoredPosition = r.anchoredPosition;
-        _oldSizeDelta = r.sizeDelta;
+        if (!_movedUp)
+        {
+            _oldAnchoredPosition = r.anchoredPosition;
+            _oldSizeDelta = r.sizeDelta;
+            _movedUp = true;
+        }
         Vector2 v = r.anchoredPosition;
         Vector2 u = r.sizeDelta;
 

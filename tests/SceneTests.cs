@@ -61,6 +61,9 @@ public class SceneTests
         Assert.StartsWith("camera at (0, 0, -160000)", Camera(9));
         Assert.Contains("target at (-26500, 0, -55.8)", screens[10]);
         Assert.Equal(Dist(2) / Dist(1), Player.Number(screens[2], "FOV = ") / Player.Number(screens[1], "FOV = "), 3);
+        // The FOV label gives the width across the view at the target: 2 tan(half angle) times the distance
+        double halfAngle = Player.Number(Camera(1), " fov ") * 1920 / 1080 / 2 * System.Math.PI / 180;
+        Assert.InRange(Player.Number(screens[1], "FOV = ") / (2 * System.Math.Tan(halfAngle) * Dist(1)), 0.99, 1.01);
     }
 
     [Fact]

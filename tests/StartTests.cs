@@ -77,14 +77,19 @@ public class StartTests
         using var player = new Player();
         var screens = Player.Screens(player.Run(string.Join("\n", "wait 2", "key Escape",
             "click Search Tool", "frames 2", "screen", "type Dec Min 10", "wait 1", "screen", "key Escape",
-            "click Views Tool", "click Messier", "click All Messier Objects Info", "click Edit Button", "wait 1", "screen",
-            "click Edit Button", "click Edit Button", "wait 1", "screen"),
+            "click Views Tool", "click Messier", "click All Messier Objects Info", "screen", "click Edit Button", "wait 1", "screen",
+            "click Info Editor", "wait 1", "click Edit Button", "screen", "click Edit Button", "click Edit Button", "wait 1", "screen",
+            "click Edit Button", "wait 1", "screen"),
             "--platform", "Android"));
         Assert.DoesNotContain("Blank Space", screens[0]);
         Assert.Contains("Blank Space", screens[1]);
         Assert.NotEqual(Line(screens[0], "Range Fields"), Line(screens[1], "Range Fields"));
-        Assert.Contains("Views Info Panel image #1A1A33E6 at (0, 0)", screens[2]);
+        string panel = Line(screens[2], "Views Info Panel") + Line(screens[2], "Title");
         Assert.Contains("Views Info Panel image #1A1A33E6 at (0, 0)", screens[3]);
+        // Selecting the editor again keeps the first saved layout; an edit ended before the move restores it and stays
+        Assert.Equal(panel, Line(screens[4], "Views Info Panel") + Line(screens[4], "Title"));
+        Assert.Equal(panel, Line(screens[5], "Views Info Panel") + Line(screens[5], "Title"));
+        Assert.Contains("Views Info Panel image #1A1A33E6 at (0, 0)", screens[6]);
     }
 
     private static string Line(string screen, string name) => screen.Split('\n').First(l => l.TrimStart().StartsWith(name));

@@ -36,6 +36,9 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) =>
             PlayerLoop.invokes.Add((this, methodName, Time.realtimeSinceStartup + time));
+
+        public void CancelInvoke(string methodName) =>
+            PlayerLoop.invokes.RemoveAll(i => i.target == this && i.method == methodName);
     }
 
     public sealed class Coroutine
