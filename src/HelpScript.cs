@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Shows the help text from Resources/Help. The text is split into sections by lines of the form
-/// "[section: ID]"; the panel shows the text from the section named by initalLinkID to the end,
+/// "[section: ID]"; the panel shows the text from the section named by initialLinkID to the end,
 /// or all of it when no section has that ID.
 /// </summary>
 public class HelpScript : PanelScript
@@ -12,7 +12,7 @@ public class HelpScript : PanelScript
     private const string SectionStart = "[section:";
 
     // Set by OurGalaxy right after PushModal, before Start runs.
-    public string initalLinkID;
+    public string initialLinkID;
     public Text helpText;
 
     void Start()
@@ -20,9 +20,9 @@ public class HelpScript : PanelScript
         string[] lines = Resources.Load<TextAsset>("Help").text.Replace("\r", "").Split('\n');
 
         int first = 0;
-        for (int i = 0; i < lines.Length && !string.IsNullOrEmpty(initalLinkID); i++)
+        for (int i = 0; i < lines.Length && !string.IsNullOrEmpty(initialLinkID); i++)
         {
-            if (SectionID(lines[i]) == initalLinkID)
+            if (SectionID(lines[i]) == initialLinkID)
             {
                 first = i;
                 break;

@@ -123,7 +123,7 @@ public class ObjectInfoScript : PanelScript {
 
 			string apparentSize = string.Format("{0:F2}' x {1:F2}'", currentDSO.ApparentWidth, currentDSO.ApparentHeight);
 
-			string minsSize = string.Format("{0:F2} x {1:F2} ly", currentDSO.TrueWidth, currentDSO.TrueHeight);
+			string trueSize = string.Format("{0:F2} x {1:F2} ly", currentDSO.TrueWidth, currentDSO.TrueHeight);
 
 			// Below 10 ly one decimal is shown, e.g. 4.2 ly; above that, whole numbers, e.g. 2,537
 			// ly.
@@ -189,7 +189,7 @@ public class ObjectInfoScript : PanelScript {
 			}
 			AddCell("", "");
 			if (type != (int)DSO.Type_.Star)
-				AddCell("True Size:", minsSize);
+				AddCell("True Size:", trueSize);
 			AddCell("Absolute Magnitude:", absMagStr);
 			if (type != (int)DSO.Type_.BlazarQuasar)
 				AddCell("Luminosity:", luminosityStr);

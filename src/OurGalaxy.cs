@@ -365,7 +365,7 @@ public class OurGalaxy : MonoBehaviour {
 		sunT.rotation = Quaternion.LookRotation(cameraTransform.forward, cameraTransform.up);
 	}
 
-	private void AjustNearFarClipPlane() {
+	private void AdjustNearFarClipPlane() {
         var distToTarget = Utility.DistanceBetweenInLY(cameraComp.gameObject, targetObj);
         if (distToTarget < 100) {
             cameraComp.nearClipPlane = 1.01f;
@@ -812,8 +812,8 @@ public class OurGalaxy : MonoBehaviour {
             }
 
             if (Physics.Raycast(cameraComp.ScreenPointToRay(Input.mousePosition), out var hit)) {
-				var yesObj = hit.collider.gameObject;
-                if (yesObj.name == "Sun")
+				var hitObj = hit.collider.gameObject;
+                if (hitObj.name == "Sun")
                 {
                     SelectDSO(Database.sunDSO);
                     ShowQuickInfo();
@@ -821,7 +821,7 @@ public class OurGalaxy : MonoBehaviour {
                 }
             
                 // Check for galaxy hit
-                if (yesObj.name == "Galaxy")
+                if (hitObj.name == "Galaxy")
 				{
 					SelectDSO(null);
 					ShowQuickInfo();
@@ -1029,7 +1029,7 @@ public class OurGalaxy : MonoBehaviour {
         if (HideModal(true))
             return;
         
-		StartCoroutine(UpLoadSettingsData());
+		StartCoroutine(UploadSettingsData());
 		var helpPanel = Instantiate(helpPanelPrefab);
 		PushModal(helpPanel);
 	}
@@ -1172,7 +1172,7 @@ public class OurGalaxy : MonoBehaviour {
 
         var currentPos = cameraComp.transform.position;
         if (currentPos != _lastWorldCameraPos) {
-            AjustNearFarClipPlane();
+            AdjustNearFarClipPlane();
             AdjustPanSensitivity();
             AdjustStarScales();
             AdjustAlphas();
@@ -2045,7 +2045,7 @@ public class OurGalaxy : MonoBehaviour {
 		HelpClicked();
 		var hs = _modalWindowStack.Peek().GetComponent<HelpScript>();
 		if (hs != null) {
-			hs.initalLinkID = "quick-start";
+			hs.initialLinkID = "quick-start";
 		}
 	}
 
@@ -2053,7 +2053,7 @@ public class OurGalaxy : MonoBehaviour {
 		HelpClicked();
 		var hs = _modalWindowStack.Peek().GetComponent<HelpScript>();
 		if (hs != null) {
-			hs.initalLinkID = "whats-new";
+			hs.initialLinkID = "whats-new";
 		}
 	}
 
@@ -2310,8 +2310,8 @@ public class OurGalaxy : MonoBehaviour {
 			return;
 
 		var nv = Utility.NightVision;
-        const float shareIt = 0.9f;
-        var whiteColor = new Color(shareIt, shareIt, shareIt);
+        const float grayLevel = 0.9f;
+        var whiteColor = new Color(grayLevel, grayLevel, grayLevel);
         foreach (var lbl in Database.ConstellationLabels) {
             if (lbl.gvLabelTextComp != null) {
 				lbl.gvLabelTextComp.color = nv ? Utility.NightVisionColor(whiteColor) : whiteColor;
@@ -2456,14 +2456,14 @@ public class OurGalaxy : MonoBehaviour {
         InvalidateLastCameraPosition();
 	}
 
-    IEnumerator UpLoadSettingsData() 
+    IEnumerator UploadSettingsData() 
     {
         var form = new WWWForm();
         var ran = new Random ();
         var k = ran.Next();
         var n = k.ToString("X8");
 		form.AddField("name", n);
-        form.AddField("data", settingsMgr.WritetoString());
+        form.AddField("data", settingsMgr.WriteToString());
 
         var www = UnityWebRequest.Post("https://" + Utility.ServerHost + "/OurGalaxySettings/SettingsUpload.php", form);
         yield return www.SendWebRequest();

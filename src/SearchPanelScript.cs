@@ -235,10 +235,10 @@ public class SearchPanelScript : PanelScript
         List<DSO> searchResults = Search.DoSearch(searchParams);
         SortResults(searchResults, searchParams);
 
-        GameObject svpObj = Instantiate(searchResultsPanelPrefab);
-        OurGalaxy.instance.PushModal(svpObj);
-        SearchResultsPanelScript svpScript = svpObj.GetComponent<SearchResultsPanelScript>();
-        svpScript.SetSearchResults(searchResults);
+        GameObject resultsPanel = Instantiate(searchResultsPanelPrefab);
+        OurGalaxy.instance.PushModal(resultsPanel);
+        SearchResultsPanelScript resultsPanelScript = resultsPanel.GetComponent<SearchResultsPanelScript>();
+        resultsPanelScript.SetSearchResults(searchResults);
 
         OurGalaxy.instance.AskForReview();
     }

@@ -78,7 +78,7 @@ public class SettingsMgr
     /// Takes the current view from the scene and returns it as the defaults file holds it (a
     /// shared view is the same).
     /// </summary>
-    public string WritetoString()
+    public string WriteToString()
     {
         TakeViewFromScene();
         return Serialized();

@@ -10,9 +10,9 @@ public static class Utility
     /// Property IDs are looked up once, which avoids hashing the name strings on every colour
     /// change.
     /// </summary>
-    private static readonly int Color =
+    private static readonly int ColorID =
         Shader.PropertyToID("_Color");
-    private static readonly int EmissionColor =
+    private static readonly int EmissionColorID =
         Shader.PropertyToID("_EmissionColor");
 
     public static Boolean NightVision
@@ -98,8 +98,8 @@ public static class Utility
             wr.wireMaterial = mat;
             if (mat.HasProperty("_Color"))
             {
-                Color matColor = mat.GetColor(Color);
-                mat.SetColor(Color, NightVisionColor(matColor));
+                Color matColor = mat.GetColor(ColorID);
+                mat.SetColor(ColorID, NightVisionColor(matColor));
             }
         } else if (comp is Renderer renderer)
         {
@@ -107,14 +107,14 @@ public static class Utility
             foreach (Material mat in renderer.materials) {
                 if (mat.HasProperty("_Color"))
                 {
-                    var matColor = mat.GetColor(Color);
-                    mat.SetColor(Color, NightVisionColor(matColor));
+                    var matColor = mat.GetColor(ColorID);
+                    mat.SetColor(ColorID, NightVisionColor(matColor));
                 }
 
                 if (mat.HasProperty("_EmissionColor"))
                 {
-                    var matColor = mat.GetColor(EmissionColor);
-                    mat.SetColor(EmissionColor, NightVisionColor(matColor));
+                    var matColor = mat.GetColor(EmissionColorID);
+                    mat.SetColor(EmissionColorID, NightVisionColor(matColor));
                 }
             };
         }
@@ -141,10 +141,9 @@ public static class Utility
     /// </summary>
     public static (float, float, float) ConvertToCartesian(float r, float theta, float phi)
     {
-        double x = r, y = theta, z = phi;
-        double x1 = x * Math.Cos(y) * Math.Sin(z);
-        double y1 = x * Math.Sin(y) * Math.Sin(z);
-        double z1 = x * Math.Cos(z);
+        double x1 = r * Math.Cos(theta) * Math.Sin(phi);
+        double y1 = r * Math.Sin(theta) * Math.Sin(phi);
+        double z1 = r * Math.Cos(phi);
         return ((float)x1, (float)y1, (float)z1);
     }
         
@@ -300,8 +299,8 @@ public static class Utility
             var alpha = color.a;
             // Only the brightness is kept. Hue becomes red with full saturation, and the value is
             // scaled to 70% so the display stays dim.
-            UnityEngine.Color.RGBToHSV(color, out _, out _, out var v);
-            color = UnityEngine.Color.HSVToRGB(0, 1, v*0.7f);
+            Color.RGBToHSV(color, out _, out _, out var v);
+            color = Color.HSVToRGB(0, 1, v*0.7f);
             color.a = alpha;
         }
 

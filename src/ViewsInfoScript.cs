@@ -119,8 +119,8 @@ public class ViewsInfoScript : PanelScript
             _oldSizeDelta = r.sizeDelta;
             _movedUp = true;
         }
-        Vector2 v = r.anchoredPosition;
-        Vector2 u = r.sizeDelta;
+        Vector2 position = r.anchoredPosition;
+        Vector2 size = r.sizeDelta;
 
         float leftInset = 0;
         float rightInset = 0;
@@ -130,15 +130,15 @@ public class ViewsInfoScript : PanelScript
             rightInset = RightSafeInset() * screenScale;
         }
 
-        v.x = leftInset;
+        position.x = leftInset;
         // Pixel values are divided by screenScale to give canvas units; for example a 600 px
         // keyboard at scale 2 lifts the panel by 300 units.
-        v.y = keyboardHeight / screenScale;
-        u.x = (Screen.width / screenScale) - leftInset - rightInset;
+        position.y = keyboardHeight / screenScale;
+        size.x = (Screen.width / screenScale) - leftInset - rightInset;
         // The panel's height becomes whatever screen height the keyboard leaves, less 20 pixels.
-        u.y = ((Screen.height - keyboardHeight - 20) / screenScale); // 20 is just a fudge factor
-        r.anchoredPosition = v;
-        r.sizeDelta = u;
+        size.y = ((Screen.height - keyboardHeight - 20) / screenScale); // 20 is just a fudge factor
+        r.anchoredPosition = position;
+        r.sizeDelta = size;
     }
 
     // SET INFO PATH AND TEXT
