@@ -1514,28 +1514,28 @@ public class OurGalaxy : MonoBehaviour {
 
         if (settingsMgr.values.scaleDSOs) {
             switch (dso.Type) {
-                case 0: // Stars
+                case (int)Database.ObjectTypes.Star:
                     scale = DEFAULT_SUN_SCALE * dist / DEFAULT_CAMERA_DISTANCE;
                     // Bright stars need a bit more space to be centered
                     var newScale = Utility.LinearFunction((float) (dso.AbsoluteMag + 5 * (Math.Log10(dist / LIGHT_YEARS_PER_PARSEC) - 1)), -1, 1.2f, 6, 0.1f);
                     scale *= newScale;
                     break;
-                case 1:
+                case (int)Database.ObjectTypes.OBAssociation:
                     scale *= 1;
                     break;
-                case 2:
+                case (int)Database.ObjectTypes.OpenCluster:
                     scale *= 2;
                     break;
-                case 3:
+                case (int)Database.ObjectTypes.DiffuseNebula:
                     scale *= 1;
                     break;
-                case 4:
+                case (int)Database.ObjectTypes.PlanetaryNebula:
                     scale *= 25;
                     break;
-                case 5:
+                case (int)Database.ObjectTypes.GlobularCluster:
                     scale *= 7;
                     break;
-                case 6:
+                case (int)Database.ObjectTypes.Galaxy:
                     scale *= 1;
                     break;
                 default:
@@ -1663,7 +1663,7 @@ public class OurGalaxy : MonoBehaviour {
 	}
 
 	public void ResetOrientation() {
-        _animation = new MoveToAnimation(this, 1, new Vector3(0, 0, -160000), Vector3.zero, Vector3.up);
+        _animation = new MoveToAnimation(this, 1, new Vector3(0, 0, -DEFAULT_CAMERA_DISTANCE), Vector3.zero, Vector3.up);
     }
 
     public void ScaleDeepSkyObjectsChanged()
@@ -1723,7 +1723,7 @@ public class OurGalaxy : MonoBehaviour {
                 {
 					float displayThreshold;
 					bool neverThreshold;
-                    if (_selectedDSO.Type == 0)
+                    if (_selectedDSO.Type == (int)Database.ObjectTypes.Star)
                     {
 						displayThreshold = settingsMgr.values.labelBrightStars ? settingsMgr.values.labelBrightStarsLimit : -2;
                         neverThreshold = displayThreshold == 6;
@@ -2154,7 +2154,7 @@ public class OurGalaxy : MonoBehaviour {
 			settingsMgr.values.preferCommonNames = false;
 
 			var sp = new SearchParameters();
-			sp.objectTypes = new [] { 5 };
+			sp.objectTypes = new [] { (int)Database.ObjectTypes.GlobularCluster };
 			var dsos = Search.DoSearch(sp);
 			ShowDSOs(dsos);
 			foreach (var dso in dsos) {
@@ -2163,7 +2163,7 @@ public class OurGalaxy : MonoBehaviour {
 					SelectDSO(dso);
 			}
 
-			var newCameraPosition = new Vector3 (0, -160000, -5);
+			var newCameraPosition = new Vector3 (0, -DEFAULT_CAMERA_DISTANCE, -5);
 			_animation = new MoveToAnimation (this, 1, newCameraPosition);
 		}
 
@@ -2415,7 +2415,7 @@ public class OurGalaxy : MonoBehaviour {
                 {
 				    float displayThreshold;
 				    bool neverThreshold;
-					if (dso.Type == 0)
+					if (dso.Type == (int)Database.ObjectTypes.Star)
                     {
 						displayThreshold = settingsMgr.values.labelBrightStars ? settingsMgr.values.labelBrightStarsLimit : -2;
 						neverThreshold = displayThreshold == 6;

@@ -25,11 +25,11 @@ public class SettingsValues
     public int version = CURRENT_VERSION;
     public float cameraX;
     public float cameraY;
-    public float cameraZ = 160000;
+    public float cameraZ = OurGalaxy.DEFAULT_CAMERA_DISTANCE;
     public float cameraUpX;
     public float cameraUpY;
     public float cameraUpZ = -1;
-    public float cameraFieldOfView = 45;
+    public float cameraFieldOfView = OurGalaxy.DEFAULT_FOV;
     public string infoStr = "";
     public bool labelArms;
     public bool labelBrightStars;

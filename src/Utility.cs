@@ -311,7 +311,7 @@ public static class Utility
     public static float PixelScale()
     {
         // Gives 1.0 when the screen is 218 dpi.
-        return Screen.dpi / 218f;
+        return Screen.dpi / OurGalaxy.BASE_DPI;
     }
     
     public static void SetButtonEnabled(Button btn, Boolean enabled)
@@ -339,9 +339,9 @@ public static class Utility
         double y = r * Math.Sin(Coords.ToRadians(galLon));
         double z = -distance * Math.Sin(Coords.ToRadians(galLat));
         // Then shift from Milky Way center to Milky Way location (in Unity coords)
-        x += -26500.0;
-        y += 0.0;
-        z += -55.8f;
+        x += OurGalaxy.SUN_X;
+        y += OurGalaxy.SUN_Y;
+        z += OurGalaxy.SUN_Z;
         return ((float)x, (float)y, (float)z);
     }
     

@@ -43,9 +43,8 @@ public class ViewsDiffuseNebulaeScript : ViewsScript
     public void ShowAllDiffuseNebulae()
     {
         SearchParameters parms = new SearchParameters();
-        // Type 3 is the deep-sky type used for nebulae, and their sub-kind is told apart by
-        // NebulaTypeStr.
-        parms.objectTypes = new[] { 3 };
+        // The kind of a diffuse nebula is told apart by NebulaTypeStr.
+        parms.objectTypes = new[] { (int)Database.ObjectTypes.DiffuseNebula };
         List<DSO> searchResults = Search.DoSearch(parms);
         ShowSearchResults(searchResults);
         
@@ -53,7 +52,7 @@ public class ViewsDiffuseNebulaeScript : ViewsScript
         // SettingsValues.
         _settingsMgr.values.labelDeepSky = true;
         _settingsMgr.values.labelDeepSkyLimit = 7;
-        _ourGalaxy.UpdateDSOLabels(new[] { 3 });
+        _ourGalaxy.UpdateDSOLabels(new[] { (int)Database.ObjectTypes.DiffuseNebula });
     }
     
     public void ShowAllDiffuseNebulaeInfo()
@@ -64,7 +63,7 @@ public class ViewsDiffuseNebulaeScript : ViewsScript
     public void ShowEmissionNebulae()
     {
         SearchParameters parms = new SearchParameters();
-        parms.objectTypes = new[] { 3 };
+        parms.objectTypes = new[] { (int)Database.ObjectTypes.DiffuseNebula };
         List<DSO> searchResults = Search.DoSearch(parms);
         // Remove ones that aren't emission nebulae
         for (int i = searchResults.Count-1; i >= 0; i--)
@@ -80,7 +79,7 @@ public class ViewsDiffuseNebulaeScript : ViewsScript
         
         _settingsMgr.values.labelDeepSky = true;
         _settingsMgr.values.labelDeepSkyLimit = 7;
-        _ourGalaxy.UpdateDSOLabels(new[] { 3 });
+        _ourGalaxy.UpdateDSOLabels(new[] { (int)Database.ObjectTypes.DiffuseNebula });
     }
     
     public void ShowEmissionNebulaeInfo()
@@ -91,7 +90,7 @@ public class ViewsDiffuseNebulaeScript : ViewsScript
     public void ShowReflectionNebulae()
     {
         SearchParameters parms = new SearchParameters();
-        parms.objectTypes = new[] { 3 };
+        parms.objectTypes = new[] { (int)Database.ObjectTypes.DiffuseNebula };
         List<DSO> searchResults = Search.DoSearch(parms);
         // Remove ones that aren't reflection nebulae
         for (int i = searchResults.Count-1; i >= 0; i--)
@@ -128,7 +127,7 @@ public class ViewsDiffuseNebulaeScript : ViewsScript
     public void ShowEmissionPlusReflectionNebulae()
     {
         SearchParameters parms = new SearchParameters();
-        parms.objectTypes = new[] { 3 };
+        parms.objectTypes = new[] { (int)Database.ObjectTypes.DiffuseNebula };
         List<DSO> searchResults = Search.DoSearch(parms);
         
         // Remove ones that aren't emission and/or reflection
@@ -143,7 +142,7 @@ public class ViewsDiffuseNebulaeScript : ViewsScript
         ShowSearchResults(searchResults);
         _settingsMgr.values.labelDeepSky = true;
         _settingsMgr.values.labelDeepSkyLimit = 7;
-        _ourGalaxy.UpdateDSOLabels(new[] { 3 });
+        _ourGalaxy.UpdateDSOLabels(new[] { (int)Database.ObjectTypes.DiffuseNebula });
     }
     
     public void ShowEmissionPlusReflectionNebulaeInfo()

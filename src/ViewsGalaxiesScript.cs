@@ -63,8 +63,7 @@ public class ViewsGalaxiesScript : ViewsScript
     public void ShowAllGalaxies()
     {
         SearchParameters parms = new SearchParameters();
-        // Type 6 is galaxies, which is DB type 4 shifted up by 2 as DSOIndex does.
-        parms.objectTypes = new[] { 6 };
+        parms.objectTypes = new[] { (int)Database.ObjectTypes.Galaxy };
         List<DSO> searchResults = Search.DoSearch(parms);
         ShowSearchResults(searchResults);
             

@@ -48,7 +48,7 @@ public class ViewsGlobularClustersScript : ViewsScript
     public void ShowAllGlobularClusters()
     {
         SearchParameters parms = new SearchParameters();
-        parms.objectTypes = new int[] { 5 };
+        parms.objectTypes = new int[] { (int)Database.ObjectTypes.GlobularCluster };
         List<DSO> searchResults = Search.DoSearch(parms);
         ShowSearchResults(searchResults);
 
@@ -75,7 +75,7 @@ public class ViewsGlobularClustersScript : ViewsScript
         {
             // A metallicity of 1000 is skipped, so it appears in neither the high nor the low
             // list; -0.8 itself counts as high.
-            if (dso.Type == 5 && dso.Metallicity != 1000 && dso.Metallicity >= -0.8)
+            if (dso.Type == (int)Database.ObjectTypes.GlobularCluster && dso.Metallicity != 1000 && dso.Metallicity >= -0.8)
             {
                 DSOsHigh.Add(dso);
             }
@@ -95,7 +95,7 @@ public class ViewsGlobularClustersScript : ViewsScript
         {
             // Uses the strict complement of the high test, so every globular with a metallicity
             // other than 1000 lands in exactly one of the two lists.
-            if (dso.Type == 5 && dso.Metallicity != 1000 && dso.Metallicity < -0.8)
+            if (dso.Type == (int)Database.ObjectTypes.GlobularCluster && dso.Metallicity != 1000 && dso.Metallicity < -0.8)
             {
                 DSOsLow.Add(dso);
             }
@@ -122,7 +122,7 @@ public class ViewsGlobularClustersScript : ViewsScript
     public void ShowNonCoreCollapsedGlobulars()
     {
         SearchParameters parms = new SearchParameters();
-        parms.objectTypes = new int[] { 5 };
+        parms.objectTypes = new int[] { (int)Database.ObjectTypes.GlobularCluster };
         List<DSO> searchResults = Search.DoSearch(parms);
 
         List<DSO> collapsed = Search.FindObjectsByName(collapsedCore);

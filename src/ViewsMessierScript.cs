@@ -62,9 +62,7 @@ public class ViewsMessierScript : ViewsScript
         List<DSO> DSOsOpenClusters = new List<DSO>();
         foreach (DSO dso in Database.DeepSkyObjects)
         {
-            // Type codes used in this file: 2 open cluster, 3 diffuse nebula, 4 planetary nebula,
-            // 5 globular, 6 galaxy, each combined with IsMessier.
-            if (dso.Type == 2 && dso.IsMessier())
+            if (dso.Type == (int)Database.ObjectTypes.OpenCluster && dso.IsMessier())
             {
                 DSOsOpenClusters.Add(dso);
             }
@@ -82,7 +80,7 @@ public class ViewsMessierScript : ViewsScript
         List<DSO> DSOsDiffuseNebulae = new List<DSO>();
         foreach (DSO dso in Database.DeepSkyObjects)
         {
-            if (dso.Type == 3 && dso.IsMessier())
+            if (dso.Type == (int)Database.ObjectTypes.DiffuseNebula && dso.IsMessier())
             {
                 DSOsDiffuseNebulae.Add(dso);
             }
@@ -100,7 +98,7 @@ public class ViewsMessierScript : ViewsScript
         List<DSO> DSOsPlanetaryNebulae = new List<DSO>();
         foreach (DSO dso in Database.DeepSkyObjects)
         {
-            if (dso.Type == 4 && dso.IsMessier())
+            if (dso.Type == (int)Database.ObjectTypes.PlanetaryNebula && dso.IsMessier())
             {
                 DSOsPlanetaryNebulae.Add(dso);
             }
@@ -120,7 +118,7 @@ public class ViewsMessierScript : ViewsScript
         List<DSO> DSOsGlobularClusters = new List<DSO>();
         foreach (DSO dso in Database.DeepSkyObjects)
         {
-            if (dso.Type == 5 && dso.IsMessier())
+            if (dso.Type == (int)Database.ObjectTypes.GlobularCluster && dso.IsMessier())
             {
                 DSOsGlobularClusters.Add(dso);
             }
@@ -140,7 +138,7 @@ public class ViewsMessierScript : ViewsScript
         List<DSO> DSOsGalaxies = new List<DSO>();
         foreach (DSO dso in Database.DeepSkyObjects)
         {
-            if (dso.Type == 6 && dso.IsMessier())
+            if (dso.Type == (int)Database.ObjectTypes.Galaxy && dso.IsMessier())
             {
                 DSOsGalaxies.Add(dso);
             }

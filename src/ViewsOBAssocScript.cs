@@ -40,8 +40,7 @@ public class ViewsOBAssocScript : ViewsScript
     public void ShowAllOBAssociations()
     {
         SearchParameters parms = new SearchParameters();
-        // Type 1 selects OB associations.
-        parms.objectTypes = new int[] { 1 };
+        parms.objectTypes = new int[] { (int)Database.ObjectTypes.OBAssociation };
         List<DSO> searchResults = Search.DoSearch(parms);
         ShowSearchResults(searchResults);
     }

@@ -44,7 +44,7 @@ public class ViewsOpenClustersScript : ViewsScript
     public void ShowAllOpenClusters()
     {
         SearchParameters parms = new SearchParameters();
-        parms.objectTypes = new int[] { 2 };
+        parms.objectTypes = new int[] { (int)Database.ObjectTypes.OpenCluster };
         List<DSO> searchResults = Search.DoSearch(parms);
         ShowSearchResults(searchResults);
     }
@@ -59,7 +59,7 @@ public class ViewsOpenClustersScript : ViewsScript
     public void ShowYoungOpenClusters()
     {
         SearchParameters parms = new SearchParameters();
-        parms.objectTypes = new int[] { 2 };
+        parms.objectTypes = new int[] { (int)Database.ObjectTypes.OpenCluster };
         // Age limits are passed to Search; this view uses at most 100 and the old view at least
         // 2000, in whatever units DSO ages are stored.
         parms.maxAge = 100;
@@ -77,7 +77,7 @@ public class ViewsOpenClustersScript : ViewsScript
     public void ShowOldOpenClusters()
     {
         SearchParameters parms = new SearchParameters();
-        parms.objectTypes = new int[] { 2 };
+        parms.objectTypes = new int[] { (int)Database.ObjectTypes.OpenCluster };
         parms.minAge = 2000;
         List<DSO> searchResults = Search.DoSearch(parms);
         ShowSearchResults(searchResults);
@@ -97,7 +97,7 @@ public class ViewsOpenClustersScript : ViewsScript
         {
             // Metallicity 1000 is left out of both lists; zero counts as high, and the low view
             // takes everything below zero.
-            if (dso.Type == 2 && dso.Metallicity != 1000 && dso.Metallicity >= 0)
+            if (dso.Type == (int)Database.ObjectTypes.OpenCluster && dso.Metallicity != 1000 && dso.Metallicity >= 0)
             {
                 DSOsHigh.Add(dso);
             }
@@ -117,7 +117,7 @@ public class ViewsOpenClustersScript : ViewsScript
         List<DSO> DSOsLow = new List<DSO>();
         foreach (DSO dso in Database.DeepSkyObjects)
         {
-            if (dso.Type == 2 && dso.Metallicity != 1000 && dso.Metallicity < 0)
+            if (dso.Type == (int)Database.ObjectTypes.OpenCluster && dso.Metallicity != 1000 && dso.Metallicity < 0)
             {
                 DSOsLow.Add(dso);
             }
