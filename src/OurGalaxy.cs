@@ -156,8 +156,6 @@ public class OurGalaxy : MonoBehaviour {
 
     private Vector2[] _lastZoomPositions;
 
-    private static readonly int _EmissionColor = UnityEngine.Shader.PropertyToID("_EmissionColor");
-    private static readonly int _Color = UnityEngine.Shader.PropertyToID("_Color");
     private float _deltaXAvg;
 	private float _deltaYAvg;
 	private bool _mouseDown;
@@ -1067,9 +1065,9 @@ public class OurGalaxy : MonoBehaviour {
     private bool IsClickOnGameObject()
     {
         if (CanDoTouch())
-            return UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
+            return EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
 
-        return UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject();
+        return EventSystem.current.IsPointerOverGameObject();
     }
 
 	public void LabelArmsChanged() 
@@ -1502,7 +1500,7 @@ public class OurGalaxy : MonoBehaviour {
     public Vector3 ParticlePositionFor(DSO dso)
     {
         var (x, y, z) = Utility.Xyz(dso);
-		return new Vector3(x, y, z) * OurGalaxy.SCENE_SCALE;
+		return new Vector3(x, y, z) * SCENE_SCALE;
 	}
 
 	public Vector3 ParticleSizeFor(DSO dso) {
@@ -1973,7 +1971,7 @@ public class OurGalaxy : MonoBehaviour {
     }
 
 	public void ShowFPSChanged() {
-		var fps = PlayerPrefs.GetInt("ShowFPS", 0) > 0 ? true : false;
+		var fps = PlayerPrefs.GetInt("ShowFPS", 0) > 0;
 		_fpsLabel.gameObject.SetActive(fps);
 	}
 
@@ -2072,7 +2070,7 @@ public class OurGalaxy : MonoBehaviour {
 
     private void Start()
     {
-        UnityEngine.QualitySettings.vSyncCount = 0;
+        QualitySettings.vSyncCount = 0;
 		Application.targetFrameRate = 60;
         Physics.queriesHitBackfaces = true;
         SetDefaultLabelScale();
@@ -2459,10 +2457,7 @@ public class OurGalaxy : MonoBehaviour {
     IEnumerator UploadSettingsData() 
     {
         var form = new WWWForm();
-        var ran = new Random ();
-        var k = ran.Next();
-        var n = k.ToString("X8");
-		form.AddField("name", n);
+        form.AddField("name", new Random().Next().ToString("X8"));
         form.AddField("data", settingsMgr.WriteToString());
 
         var www = UnityWebRequest.Post("https://" + Utility.ServerHost + "/OurGalaxySettings/SettingsUpload.php", form);
@@ -2652,7 +2647,7 @@ public class OurGalaxy : MonoBehaviour {
             if (mgr.NeedThetaFromCamera()) {
                 theta = mgr.ThetaFromCameraUp ();
                 if (pos.z <= 0)
-                    theta = OurGalaxy.FlipTheta (theta);
+                    theta = FlipTheta (theta);
             }
 
             elapsedTime += timeStep;
@@ -2693,7 +2688,7 @@ public class OurGalaxy : MonoBehaviour {
 				pos.x = pos.y = 0;
 				mgr.cameraComp.transform.position = Utility.ConvertPosition(pos, mgr.targetObj, mgr._universeObj);
                 if (phi == PI)
-                    theta = OurGalaxy.FlipTheta (theta);
+                    theta = FlipTheta (theta);
                 var upVect = new Vector3((float) Math.Cos (theta), (float) Math.Sin (theta), 0);
                 mgr.SetAimConstraintWorldUp(upVect);
 				mgr.InvalidateLastCameraPosition();

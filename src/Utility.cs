@@ -116,7 +116,7 @@ public static class Utility
                     var matColor = mat.GetColor(EmissionColorID);
                     mat.SetColor(EmissionColorID, NightVisionColor(matColor));
                 }
-            };
+            }
         }
     }
 
@@ -200,7 +200,7 @@ public static class Utility
         // above 3 becomes N+2, so type 4 gives 6.
         if (dso.Type < 3) {
             // Stars are 0-2
-            idx = (int) dso.Type;
+            idx = dso.Type;
         } else if (dso.Type == 3) {
             // Nebulae are 3-5:
             if (dso.NebulaTypeStr == "E") {
