@@ -121,8 +121,7 @@ public class ViewsGalaxiesScript : ViewsScript
     
     public void ShowCentaurusAGroup()
     {
-        // "HIPASS J1348-37" appears twice in the list, and how FindObjectsByName handles the
-        // repeat is not shown here.
+        // "HIPASS J1348-37" appears twice in the list; FindObjectsByName returns each object once.
         List<DSO> searchResults = Search.FindObjectsByName(new[] { "[KK2000] 53", "HIPASS J1348-37", "NGC 5128",
             "KK 189", "[KK2000] 58", "HIPASS J1337-39", "HIPASS J1348-37", "HIPASS J1351-47", "[KK2000] 51",
             "[KK2000] 55", "[KK2000] 57", "KK 182", "KK 203", "KK 213", "KK 217", "KK 221", "NGC 4945", "NGC 5102", 

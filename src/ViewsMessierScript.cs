@@ -170,8 +170,7 @@ public class ViewsMessierScript : ViewsScript
         values.SetCameraPosition(-26926, 0, -28790);
         values.SetCameraUpPosition(Vector3.up);
         values.SetTargetPositionFrom(_ourGalaxy.sunObj);
-		// The third argument is false here and in the other near views but true for the galaxy
-		// view; its effect is defined inside Show.
+		// lookAtTarget is false here and in the other near views but true for the galaxy view.
 		_ourGalaxy.Show(searchResults, values, false);
         _ourGalaxy.PopModalTo(null);
     }

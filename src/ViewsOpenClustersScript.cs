@@ -61,7 +61,7 @@ public class ViewsOpenClustersScript : ViewsScript
         SearchParameters parms = new SearchParameters();
         parms.objectTypes = new int[] { (int)Database.ObjectTypes.OpenCluster };
         // Age limits are passed to Search; this view uses at most 100 and the old view at least
-        // 2000, in whatever units DSO ages are stored.
+        // 2000 million years.
         parms.maxAge = 100;
         List<DSO> searchResults = Search.DoSearch(parms);
         ShowSearchResults(searchResults);

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The catalogue, the search rules that the jobs rest on, coordinates, and the computed values.
+// The catalogue, the search rules, coordinates, and the computed values.
 // Searches run on the real catalogue, loaded from Resources/ beside the test program.
 public class CatalogueTests
 {

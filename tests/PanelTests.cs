@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 3, 4, 5, 8, 9, 12 and 13: search, results, object info, the menus and the views.</summary>
+/// <summary>Search, results, object info, the menus and the views.</summary>
 public class PanelTests
 {
     private const string Start = "wait 2\nkey Escape";

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs 6, 7, 10 and 11: picking, navigating, night vision and the sky view.</summary>
+/// <summary>Picking, navigating, night vision and the sky view.</summary>
 public class SceneTests
 {
     private const string Start = "wait 2.5\nkey Escape\nscreen";

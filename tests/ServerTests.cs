@@ -4,7 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Xunit;
 
-/// <summary>Jobs 16, 17 and 18, against the web server stand-in on loopback.</summary>
+/// <summary>The announcement, the settings upload and shared views, against the web server stand-in on loopback.</summary>
 public sealed class ServerTests : IDisposable
 {
     private readonly Server _server = new Server();

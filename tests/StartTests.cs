@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs 1, 2, 14 and 15: the start, the saved view, the shortcuts and the phone layout.</summary>
+/// <summary>The start, the saved view, the shortcuts and the phone layout.</summary>
 public class StartTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs 12 and 13: the views chooser, one view of each views panel, and a view's info text.</summary>
+/// <summary>The views chooser, one view of each views panel, and a view's info text.</summary>
 public class ViewsTests
 {
     private const string Start = "wait 2\nkey Escape";
